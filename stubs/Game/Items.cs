@@ -89,20 +89,20 @@ internal static class Content
   /// </summary>
   internal static void RegisterGameItems()
   {
-    Type[] item = [typeof(PhotonView), typeof(PhysGrabObject), typeof(ItemAttributes)];
+    Type[] itemComponents = [typeof(PhotonView), typeof(PhysGrabObject), typeof(ItemAttributes)];
     var bullet = Prefab("Bullet");
-    var gun = Register("Item Gun Handgun", 3000, [.. item, typeof(ItemBattery), typeof(ItemGun)]);
+    var gun = Register("Item Gun Handgun", 3000, [.. itemComponents, typeof(ItemBattery), typeof(ItemGun)]);
     gun.GetComponent<ItemGun>().bulletPrefab = bullet;
     Collider(bullet, "Hurt Collider", true);
-    var laser = Register("Item Gun Laser", 4000, [.. item, typeof(ItemBattery), typeof(ItemGun), typeof(ItemGunLaser), typeof(SemiLaser)]);
+    var laser = Register("Item Gun Laser", 4000, [.. itemComponents, typeof(ItemBattery), typeof(ItemGun), typeof(ItemGunLaser), typeof(SemiLaser)]);
     laser.GetComponent<ItemGunLaser>().itemGun = laser.GetComponent<ItemGun>();
     laser.GetComponent<ItemGunLaser>().semiLaser = laser.GetComponent<SemiLaser>();
     laser.GetComponent<SemiLaser>().hurtCollider = Collider(laser, "Laser", false);
-    var melee = Register("Item Melee Sword", 2000, [.. item, typeof(ItemMelee)]);
+    var melee = Register("Item Melee Sword", 2000, [.. itemComponents, typeof(ItemMelee)]);
     melee.GetComponent<ItemMelee>().hurtCollider = Collider(melee, "Hurt Collider", false);
-    var grabStrength = Register("Item Upgrade Player Grab Strength", 1000, item);
+    var grabStrength = Register("Item Upgrade Player Grab Strength", 1000, itemComponents);
     Child(grabStrength, "Particle Effects", false);
-    Register("Item Cart Small", 1500, item);
+    Register("Item Cart Small", 1500, itemComponents);
   }
 
   private static GameObject Prefab(string name)
