@@ -141,8 +141,9 @@ public class GameObject : Object
   }
 
   /// <summary>
-  /// Copies this object and its children, inactive at the root, with uninitialised copies of their
-  /// components; each original is mapped to its copy.
+  /// Copies this object and its children, inactive at the root, with new instances of their
+  /// components (built by their constructors, fields not yet copied); each original is mapped to
+  /// its copy.
   /// </summary>
   internal GameObject CopyHierarchy(Transform parent, Dictionary<Object, Object> copies)
   {
