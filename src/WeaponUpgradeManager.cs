@@ -61,6 +61,9 @@ namespace WeaponUpgrades
     [PunRPC]
     public void ReportPlayerConnected(PhotonMessageInfo info)
     {
+      if (players.Contains(info.Sender))
+        return;
+
       players.Add(info.Sender);
       WaitForPlayersConnected();
     }

@@ -186,6 +186,9 @@ public class JobTests : GameTest
       var gun = Weapon(Gun);
       Assert.Equal((25, 2, 3), (gun.damageFactor, gun.batteryBarIncrease, gun.lifestealAmount));
       Assert.Equal(8, gun.GetComponent<ItemBattery>().batteryBars);
+      // Each client's Start broadcasts, so the master hears from a player more than once.
+      gun.GetComponent<PhotonView>().RPC("SendPlayerConnected", RpcTarget.All);
+      Assert.Equal(0, PunManagerItemSpawnPatch.weapons[gun]);
 
       var drone = Host.Spawned<ItemDrone>(DamageDrone).Single();
       drone.magnetTargetPhysGrabObject = gun.GetComponent<PhysGrabObject>();
