@@ -13,7 +13,7 @@ public class MeleePatch {
 
     [HarmonyPrefix]
     [HarmonyPatch("StateSwinging")]
-    public static void ShootTranspiler(ItemMelee __instance) {
+    public static void StateSwingingPrefix(ItemMelee __instance) {
         var collider = __instance.hurtCollider;
         // Skips missing colliders and swing-logic-only instances; the manager is expected from
         // StartPostfix.

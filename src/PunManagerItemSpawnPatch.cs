@@ -20,7 +20,7 @@ public class PunManagerItemSpawnPatch {
 
     [HarmonyTranspiler]
     [HarmonyPatch("ItemSpawnApply")]
-    public static IEnumerable<CodeInstruction> TruckPopulateItemVolumes(IEnumerable<CodeInstruction> instructions) {
+    public static IEnumerable<CodeInstruction> ItemSpawnApplyTranspiler(IEnumerable<CodeInstruction> instructions) {
         foreach (var instruction in instructions) {
             yield return instruction;
             // Each local load must leave a GameObject on the stack; the delegate returns it

@@ -19,7 +19,7 @@ public class PunManagerPatch {
     
     [HarmonyPostfix]
     [HarmonyPatch]
-    public static void SpawnShopItemsPostfix(PunManager __instance, object[] __args) {
+    public static void TruckPopulateItemVolumesPostfix(PunManager __instance, object[] __args) {
         WeaponUpgrades.Logger.LogInfo("Applying saved weapon upgrades...");
         // Clears spawn registrations once item volumes are populated, so indices start again from
         // 0.
