@@ -64,9 +64,9 @@ public class PunManagerItemSpawnPatch {
         }
     }
 
-    private static void AddIndex(string type) {
+    private static void AddIndex(string name) {
         // The first call stores 0 and later calls give 1, 2, and so on.
-        if (!itemIndices.TryAdd(type, 0)) itemIndices[type]++;
+        if (!itemIndices.TryAdd(name, 0)) itemIndices[name]++;
     }
 
     public static void ResetSpawn() {

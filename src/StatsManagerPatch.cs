@@ -49,7 +49,7 @@ public class StatsManagerPatch {
     /// </summary>
     public static void AddUpgrade(string itemName, Dictionary<DroneUpgrade.UpgradeType, int> currentUpgrades, DroneUpgrade.UpgradeType type) {
         string weapon = null;
-        var comb = new Dictionary<string, Dictionary<DroneUpgrade.UpgradeType, int>>();
+        var upgradesByWeapon = new Dictionary<string, Dictionary<DroneUpgrade.UpgradeType, int>>();
         var maxId = new Dictionary<string, int>();
         foreach (var item in upgradesInfo) {
             var key = item.Key;
@@ -60,17 +60,17 @@ public class StatsManagerPatch {
             var id = int.Parse(key.Substring(0, key.IndexOf('_')));
             var name = key.Substring(key.IndexOf('_') + 1);
             if (!maxId.TryAdd(name, id)) maxId[name] = Math.Max(maxId[name], id);
-            if (!comb.ContainsKey(key)) comb.Add(key, new Dictionary<DroneUpgrade.UpgradeType, int>());
-            comb[key].Add(upgradeType, item.Value);
+            if (!upgradesByWeapon.ContainsKey(key)) upgradesByWeapon.Add(key, new Dictionary<DroneUpgrade.UpgradeType, int>());
+            upgradesByWeapon[key].Add(upgradeType, item.Value);
         }
-        foreach(var pair in comb) {
+        foreach(var pair in upgradesByWeapon) {
             // A match needs the same types at the same levels. A weapon with no upgrades never
             // matches, since every group has at least one entry. Weapons with equal sets cannot be
             // told apart, so the first group found is used.
             if (currentUpgrades.Count != pair.Value.Count) continue;
             // This takes the name part after the id.
-            var id = pair.Key.Substring(pair.Key.IndexOf('_') + 1);
-            if (!id.Equals(itemName)) continue;
+            var name = pair.Key.Substring(pair.Key.IndexOf('_') + 1);
+            if (!name.Equals(itemName)) continue;
             var isMatch = true;
             foreach (var upgrade in pair.Value) {
                 isMatch &= currentUpgrades.TryGetValue(upgrade.Key, out var value) && value == upgrade.Value;
