@@ -25,18 +25,18 @@ namespace WeaponUpgrades
 
             if (curItem.TryGetComponent(out WeaponUpgradeManager mgr))
             {
-              foreach (var u in System.Enum.GetValues(typeof(DroneUpgrade.UpgradeType)))
+              foreach (DroneUpgrade.UpgradeType type in System.Enum.GetValues(typeof(DroneUpgrade.UpgradeType)))
               {
-                if (!mgr.upgrades.ContainsKey((DroneUpgrade.UpgradeType)u))
+                if (!mgr.upgrades.ContainsKey(type))
                   continue;
 
-                if (mgr.upgrades[(DroneUpgrade.UpgradeType)u] == 0)
+                if (mgr.upgrades[type] == 0)
                   continue;
 
-                var key = "Weapon " + DroneUpgrade.UpgradeName((DroneUpgrade.UpgradeType)u);
+                var key = "Weapon " + DroneUpgrade.UpgradeName(type);
 
-                if (!map.TryAdd(key, mgr.upgrades[(DroneUpgrade.UpgradeType)u]))
-                  map[key] = mgr.upgrades[(DroneUpgrade.UpgradeType)u];
+                if (!map.TryAdd(key, mgr.upgrades[type]))
+                  map[key] = mgr.upgrades[type];
               }
             }
 
